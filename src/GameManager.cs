@@ -599,7 +599,7 @@ public class GameManager : MonoBehaviour {
 
     public bool ResetTrunkUnlock() {
         for (int i=0; i < isUnlocked.Length; i++) {
-            isUnlocked[i] = false;
+            isUnlocked[i] = (i == (int)GameTrunk.Classic);
         }
 
         return true;

@@ -30,13 +30,13 @@ public class GemClassicManager : GemManager {
             if (status.branch == "Default") {
                 // The unlock checks run only on the Default branch, and only at exactly level 10
                 // or 20, and only once each.
-                if ((status.level == 10) && !manager.isUnlocked[(int)GameTrunk.Nature]) {
-                    manager.isUnlocked[(int)GameTrunk.Nature] = true;
+                if ((status.level == 10) && !manager.isUnlocked[(int)GameTrunk.Highland]) {
+                    manager.isUnlocked[(int)GameTrunk.Highland] = true;
 
                     AnnounceText.text = "UNLOCKED HIGHLAND!";
                     yield return new WaitForSeconds(levelUpDelay);
-                } else if ((status.level == 20) && !manager.isUnlocked[(int)GameTrunk.Sea]) {
-                    manager.isUnlocked[(int)GameTrunk.Sea] = true;
+                } else if ((status.level == 20) && !manager.isUnlocked[(int)GameTrunk.Lowland]) {
+                    manager.isUnlocked[(int)GameTrunk.Lowland] = true;
 
                     AnnounceText.text = "UNLOCKED LOWLAND!";
                     yield return new WaitForSeconds(levelUpDelay);

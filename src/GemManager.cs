@@ -3,10 +3,6 @@ using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.UI;
 using UnityEngine.SceneManagement;
-public enum BoardSide { Left, Right, Top, Bottom };
-[System.Serializable]
-public enum SelectState { None, Selected, Highlighted, Shifting, Swapping };
-public enum GameState { Idling, Swapping, Dropping, Processing, Paused, Ended };
 public enum TouristDir { Left, Right };
 public abstract class GemManager : MonoBehaviour
 {
@@ -419,8 +415,8 @@ public abstract class GemManager : MonoBehaviour
                 AnnounceText.text = "NEW HIGH SCORE!";
                 yield return new WaitForSeconds(levelUpDelay);
             }
-            //stop gameplay on standard difficulty after level 10
-            if (manager.difficulty == Difficulty.Standard && status.level >= 10)
+            //stop gameplay on easy difficulty after level 10
+            if (manager.difficulty == Difficulty.Easy && status.level >= 10)
             {
                 state = GameState.Ended;
                 StartCoroutine(GameOver());
