@@ -1,6 +1,7 @@
 using UnityEngine;
 using UnityEngine.UI;
 using UnityEngine.SceneManagement;
+using System.Collections.Generic;
 
 /// <summary>
 /// The game's scenes in their plainest working form: each builds the objects, components and
@@ -12,6 +13,11 @@ public static class Scenes {
 		SceneManager.Register("Boot", Boot);
 		SceneManager.Register("GameMenu", GameMenu);
 		SceneManager.Register("HighScores", HighScores);
+		SceneManager.Register("ClassicGems", () => GemScene<GemClassicManager>());
+		SceneManager.Register("HighlandGems", HighlandGems);
+		SceneManager.Register("LowlandGems", LowlandGems);
+		SceneManager.Register("RaguiGems", () => GemScene<GemRaguiManager>());
+		SceneManager.Register("Demo", () => GemScene<GemDemoManager>());
 	}
 
 	static GameObject NewObject(string name, GameObject parent) {
@@ -88,5 +94,62 @@ public static class Scenes {
 		scores.LevelText = NewText("LevelText", "Level", scores.gameObject, 1, 0);
 		scores.AreaText = NewText("AreaText", "Area", scores.gameObject, 2, 0);
 		scores.ScoreText = NewText("ScoreText", "Score", scores.gameObject, 3, 0);
+	}
+
+	/// <summary>
+	/// A gem board: the camera with the whole board in view, the texts (each design-time text is
+	/// the prefix of its number), the board, the hilight and the seven gem prefabs, held under an
+	/// inactive object so that only their copies play. The manager's fields are filled by name, as
+	/// a scene file fills them.
+	/// </summary>
+	static T GemScene<T>() where T : MonoBehaviour, new() {
+		Camera camera = new GameObject("Main Camera").AddComponent<Camera>();
+		camera.transform.position = new Vector3(0, 1, -10);
+		camera.orthographicSize = 11;
+
+		GameObject prefabs = new GameObject("Prefabs");
+		prefabs.SetActive(false);
+		string[] shapes = { "Sphere", "Diamond", "Table", "Lozenge", "Pyramid", "Icosahedron", "Octohedron" };
+		GameObject[] gemPrefabs = new GameObject[shapes.Length];
+		for (int i = 0; i < shapes.Length; i++) {
+			gemPrefabs[i] = NewObject(shapes[i] + "-0-00" + i, prefabs);
+			gemPrefabs[i].AddComponent<Gem>();
+			gemPrefabs[i].AddComponent<SpriteRenderer>();
+		}
+		GameObject hilight = new GameObject("Hilight");
+		hilight.AddComponent<SpriteRenderer>().sortingOrder = 1;
+
+		T manager = new GameObject("GemManager").AddComponent<T>();
+		Dictionary<string, object> fields = new Dictionary<string, object> {
+			{ "ScoreText", NewText("ScoreText", "Score: ", null, 0, 1) },
+			{ "LevelText", NewText("LevelText", "Level: ", null, 1, 1) },
+			{ "MovesText", NewText("MovesText", "Moves: ", null, 2, 1) },
+			{ "NextLevelText", NewText("NextLevelText", "Next level: ", null, 3, 1) },
+			{ "AnnounceText", NewText("AnnounceText", "", null, 0, 0) },
+			{ "gameBoard", new GameObject("GameBoard") },
+			{ "hilight", hilight },
+			{ "gemPrefabs", gemPrefabs },
+		};
+		foreach (var field in fields) {
+			typeof(T).GetField(field.Key).SetValue(manager, field.Value);
+		}
+		return manager;
+	}
+
+	/// <summary>Play reaches every rule that LevelUp announces, one a level.</summary>
+	static void HighlandGems() {
+		GemHighlandManager manager = GemScene<GemHighlandManager>();
+		manager.wrapColsLevel = 1;
+		manager.wrapRowsLevel = 2;
+		manager.shiftColLevel = 3;
+		manager.shiftRowLevel = 4;
+		manager.swapColLevel = 5;
+		manager.swapRowLevel = 6;
+	}
+
+	static void LowlandGems() {
+		GemLowlandManager manager = GemScene<GemLowlandManager>();
+		manager.march = 5;
+		manager.continuousDetection = true;
 	}
 }

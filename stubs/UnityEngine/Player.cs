@@ -120,7 +120,7 @@ namespace UnityEngine {
 
 		/// <summary>
 		/// The screen: texts by their place, top down, those at one height side by side; then the
-		/// buttons and the dropdowns.
+		/// buttons, the dropdowns and the sprites.
 		/// </summary>
 		static string Print(string command, string said) {
 			StringBuilder screen = new StringBuilder("> " + command + "\n" + said);
@@ -141,7 +141,35 @@ namespace UnityEngine {
 				string option = dropdown.value < dropdown.options.Count ? dropdown.options[dropdown.value].text : "";
 				screen.AppendLine(dropdown.name + ": " + option + " (" + dropdown.value + ")");
 			}
+			PrintSprites(screen);
 			return screen.ToString();
+		}
+
+		/// <summary>
+		/// Every sprite as the first letter of its object's name, laid out by its screen position, in
+		/// sorting order, with the screen X of each column and the Y of each row.
+		/// </summary>
+		static void PrintSprites(StringBuilder screen) {
+			Camera camera = Camera.main;
+			if (camera == null) {
+				return;
+			}
+			var cells = Live<SpriteRenderer>().OrderBy(s => s.sortingOrder).Select(s => {
+				Vector3 at = camera.WorldToScreenPoint(s.transform.position);
+				return (x: (int)Math.Round(at.x), y: (int)Math.Round(at.y), letter: s.name[0]);
+			}).ToList();
+			if (cells.Count == 0) {
+				return;
+			}
+			Dictionary<(int, int), char> letters = new Dictionary<(int, int), char>();
+			foreach (var cell in cells) {
+				letters[(cell.x, cell.y)] = cell.letter;
+			}
+			List<int> xs = cells.Select(c => c.x).Distinct().OrderBy(x => x).ToList();
+			screen.AppendLine("   y \\ x" + string.Concat(xs.Select(x => x.ToString().PadLeft(5))));
+			foreach (int y in cells.Select(c => c.y).Distinct().OrderByDescending(y => y)) {
+				screen.AppendLine(y.ToString().PadLeft(8) + string.Concat(xs.Select(x => (letters.TryGetValue((x, y), out char c) ? c : '.').ToString().PadLeft(5))));
+			}
 		}
 	}
 }

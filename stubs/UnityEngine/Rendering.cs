@@ -18,6 +18,12 @@ namespace UnityEngine {
 			return new Vector3(at.x + (position.x - Screen.width / 2f) * UnitsPerPixel,
 				at.y + (position.y - Screen.height / 2f) * UnitsPerPixel, at.z + position.z);
 		}
+
+		public Vector3 WorldToScreenPoint(Vector3 position) {
+			Vector3 at = transform.position;
+			return new Vector3(Screen.width / 2f + (position.x - at.x) / UnitsPerPixel,
+				Screen.height / 2f + (position.y - at.y) / UnitsPerPixel, position.z - at.z);
+		}
 	}
 
 	public class Sprite : Object {
@@ -25,6 +31,7 @@ namespace UnityEngine {
 
 	public class SpriteRenderer : Component {
 		public string sortingLayerName = "Default";
+		public int sortingOrder;
 	}
 
 	public class Canvas : Behaviour {
