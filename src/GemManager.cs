@@ -599,7 +599,7 @@ public abstract class GemManager : MonoBehaviour
                 // in the last column or row.
                 colFrom = UnityEngine.Random.Range(0, cols - 1);
                 rowFrom = UnityEngine.Random.Range(0, rows - 1);
-                int zeroOneTwoThree = UnityEngine.Random.Range(0, 3);
+                int zeroOneTwoThree = UnityEngine.Random.Range(0, 4);
                 colTo = colFrom;
                 rowTo = rowFrom;
                 if (zeroOneTwoThree == 0)

@@ -179,6 +179,20 @@ public class BoardTests {
 	}
 
 	[Fact]
+	public void GemManagerDemoPlaySwapsEveryWay() {
+		GemManager manager = Board.Play(GameTrunk.Classic);
+		manager.gameMode = GameMode.Demo;
+		bool down = false;
+
+		for (int i = 0; i < 600 && !down; i++) {
+			Player.Command("wait 0.1");
+			down = Board.Field<int>("colTo") == Board.Field<int>("colFrom") && Board.Field<int>("rowTo") == Board.Field<int>("rowFrom") - 1;
+		}
+
+		Assert.True(down);
+	}
+
+	[Fact]
 	public void GemTypeComesFromTheName() {
 		Gem gem = new GameObject("Diamond-2-004(Clone)").AddComponent<Gem>();
 
