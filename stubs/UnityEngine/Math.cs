@@ -52,10 +52,6 @@ namespace UnityEngine {
 			return (x, y, z).GetHashCode();
 		}
 
-		public override string ToString() {
-			return "(" + x + ", " + y + ", " + z + ")";
-		}
-
 		/// <summary>Moves at most maxDistanceDelta toward target, and lands on it exactly.</summary>
 		public static Vector3 MoveTowards(Vector3 current, Vector3 target, float maxDistanceDelta) {
 			Vector3 d = target - current;

@@ -74,8 +74,8 @@ namespace UnityEngine {
 	}
 
 	public static class Screen {
-		public static int width { get; set; } = 1920;
-		public static int height { get; set; } = 1080;
+		public static int width { get { return 1920; } }
+		public static int height { get { return 1080; } }
 	}
 
 	public static class Debug {
