@@ -1,4 +1,5 @@
 using System.Linq;
+using System.Reflection;
 using UnityEngine;
 using Xunit;
 
@@ -142,6 +143,22 @@ public class BoardTests {
 		Assert.Equal(2, manager.status.level);
 		// 500 * L * (L + 1) / 2 for level 2 is 1500.
 		Assert.Equal("Next level: " + (1500 - manager.status.score), manager.NextLevelText.text);
+	}
+
+	[Fact]
+	public void LowlandMarchesDownARowAfterItsSettledMoves() {
+		GemManager manager = Board.Play(GameTrunk.Lowland);
+		typeof(GemManager).GetField("marchCount", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(manager, manager.march);
+
+		Board.Swap(Board.FindMove());
+		GameObject[,] gems = Board.Field<GameObject[,]>("gems");
+		GameObject[] secondRow = Enumerable.Range(0, 9).Select(c => gems[c, 1]).ToArray();
+		// The march starts the count again.
+		for (int i = 0; i < 100 && Board.Field<int>("marchCount") != 0; i++) {
+			Player.Command("wait 0.02");
+		}
+
+		Assert.Equal(secondRow, Enumerable.Range(0, 9).Select(c => gems[c, 0]));
 	}
 
 	[Fact]
