@@ -116,15 +116,9 @@ namespace UnityEngine {
 				if (clone is UI.Button) {
 					((UI.Button)clone).onClick = new UI.Button.ButtonClickedEvent();
 				}
-				if (clone is MonoBehaviour) {
-					((MonoBehaviour)clone).started = false;
-				}
 			}
 			foreach (Transform child in transform.children.ToList()) {
 				child.gameObject.Copy(copy.transform);
-			}
-			foreach (Component component in copy.components.Skip(1)) {
-				Engine.Send(component, "Awake");
 			}
 			return copy;
 		}
