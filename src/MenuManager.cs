@@ -233,7 +233,8 @@ public class MenuManager : MonoBehaviour {
 		// load game scene
 		string sceneName = "Scenes/ClassicGems";
 		if (manager != null) {
-			sceneName = manager.currStatus.trunk.ToString () + "Gems";
+			// A game on a branch goes on in that branch's scene, as GemManager.StartNewBranch names it.
+			sceneName = (manager.currStatus.branch == "Default" ? manager.currStatus.trunk.ToString () : manager.currStatus.branch) + "Gems";
 		}
 		SceneManager.sceneLoaded += OnGameLoaded;
 		SceneManager.LoadSceneAsync (sceneName);

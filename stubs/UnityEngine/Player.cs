@@ -54,7 +54,12 @@ namespace UnityEngine {
 					if (dropdown == null) {
 						said = "no dropdown " + words[1] + " on screen\n";
 					} else {
-						dropdown.value = int.Parse(words[2]);
+						int option = int.Parse(words[2]);
+						if (option < 0 || option >= dropdown.options.Count) {
+							said = "no option " + option + " in " + dropdown.name + "\n";
+						} else {
+							dropdown.value = option;
+						}
 					}
 					break;
 				case "key":

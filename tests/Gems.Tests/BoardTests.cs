@@ -179,6 +179,22 @@ public class BoardTests {
 	}
 
 	[Fact]
+	public void ResumeOfABranchGameGoesOnInTheBranchScene() {
+		PlayerPrefs.DeleteAll();
+		PlayerPrefs.SetString("version", Application.version);
+		PlayerPrefs.SetInt("currStatus/level", 3);
+		PlayerPrefs.SetInt("currStatus/score", 5000);
+		PlayerPrefs.SetInt("currStatus/movesRemain", 40);
+		PlayerPrefs.SetString("currStatus/branch", "Ragui");
+		Game.Start();
+
+		Assert.Contains("=== RaguiGems", Player.Command("press Resume"));
+		Assert.IsType<GemRaguiManager>(Board.Manager);
+		Assert.Equal(3, Board.Manager.status.level);
+		Assert.True(Board.Manager.status.score >= 5000);
+	}
+
+	[Fact]
 	public void DemoPlaysItselfAndWrapsItsLevel() {
 		Random.InitState(1);
 		string before = Game.StartNew("Demo");

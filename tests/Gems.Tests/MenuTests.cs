@@ -52,6 +52,8 @@ public class MenuTests {
 		Game.StartNew();
 		Player.Command("press Config");
 		Player.Command("choose Difficulty 1");
+		// A dropdown holds only its options.
+		Assert.Contains("no option 7 in Difficulty", Player.Command("choose Difficulty 7"));
 
 		Assert.Equal(Difficulty.Average, Game.Manager.difficulty);
 		Game.Start();
