@@ -269,12 +269,12 @@ public class GameManager : MonoBehaviour {
 
 
     /// <summary>
-    /// Chooses the key layout by the stored version, so a save from any other app version is read
-    /// with the old key names.
+    /// Reads the current key layout when the stored version is this app's or the save holds the
+    /// current keys, so an update keeps the data; a save with neither has the old key names.
     /// </summary>
     public void LoadPrefs() { // only use this entry point
         string version = PlayerPrefs.GetString("version");
-        if (version == Application.version) {
+        if ((version == Application.version) || PlayerPrefs.HasKey("score/0")) {
             _LoadPrefs();
         }
         else {

@@ -1094,8 +1094,8 @@ public abstract class GemManager : MonoBehaviour
     {
         mouseAt = Input.mousePosition;
         mouseAt = VectorToGrid(Camera.main.ScreenToWorldPoint(mouseAt));
-        // Off the board, wrapping maps the pointer to the opposite edge column, or else the
-        // opposite edge row. Only one axis is remapped.
+        // Off the board, wrapping maps the pointer to the opposite edge column, and the opposite
+        // edge row. A pointer still off the board is over no gem.
         if (mouseAt.x < 0 || mouseAt.x >= cols || mouseAt.y < 0 || mouseAt.y >= rows)
         {
             if (wrapCols)
@@ -1109,7 +1109,7 @@ public abstract class GemManager : MonoBehaviour
                     mouseAt.x = 0;
                 }
             }
-            else if (wrapRows)
+            if (wrapRows)
             {
                 if (mouseAt.y < 0)
                 {
@@ -1120,7 +1120,7 @@ public abstract class GemManager : MonoBehaviour
                     mouseAt.y = 0;
                 }
             }
-            else
+            if (mouseAt.x < 0 || mouseAt.x >= cols || mouseAt.y < 0 || mouseAt.y >= rows)
             {
                 return false;
             }
@@ -1492,7 +1492,12 @@ public abstract class GemManager : MonoBehaviour
         Vector3 dst = GridToVector(i, j, 0);
         if (needWrap)
         {
-            if (i == 0)
+            // A gem that changes rows wraps from top to bottom (or back), and leaves by its edge.
+            if (tmp.y != dst.y)
+            {
+                dst = tmp + new Vector3(0, (j == 0) ? height : -height, 0);
+            }
+            else if (i == 0)
             {
                 dst = tmp + new Vector3(width, 0, 0);
             }
@@ -1502,7 +1507,11 @@ public abstract class GemManager : MonoBehaviour
             }
         }
         else {
-            if (i == 0)
+            if (tmp.y != dst.y)
+            {
+                gems[i, j].transform.position = dst - new Vector3(0, (j == 0) ? height : -height, 0);
+            }
+            else if (i == 0)
             {
                 gems[i, j].transform.position = dst - new Vector3(width, 0, 0);
             }

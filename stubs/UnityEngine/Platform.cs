@@ -34,6 +34,10 @@ namespace UnityEngine {
 			return Values.TryGetValue(key, out object value) && value is string ? (string)value : "";
 		}
 
+		public static bool HasKey(string key) {
+			return Values.ContainsKey(key);
+		}
+
 		public static void SetInt(string key, int value) {
 			Values[key] = value;
 			Save();

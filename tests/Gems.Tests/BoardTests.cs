@@ -117,7 +117,16 @@ public class BoardTests {
 			"You can now swap gems from top to bottom (and vice versa)",
 			"You can now move the gem anywhere in the row with the other gems shifting to make room",
 		};
-		foreach (string rule in rules) {
+		Assert.Equal(new[] { "LEVEL UP!", rules[0] }, Board.EndLevel(5.5f));
+		// With only the sides wrapping, a click just above the board is on no gem: the pick stays.
+		Board.Settle();
+		string above = Board.At(0, 8).Split(' ')[0] + " 1030";
+		Board.Click(0, 8);
+		Player.Command("down 0 " + above);
+		Player.Command("up 0 " + above);
+		Assert.Equal(SelectState.Highlighted, Board.Field<SelectState>("swapGem"));
+		Board.Click(0, 8);
+		foreach (string rule in rules.Skip(1)) {
 			Assert.Equal(new[] { "LEVEL UP!", rule }, Board.EndLevel(5.5f));
 		}
 		Board.Settle();
@@ -128,6 +137,12 @@ public class BoardTests {
 		Player.Command("move " + Board.At(4, row));
 		Player.Command("up 0 " + Board.At(4, row));
 		Assert.Equal(2, manager.status.movesUsed);
+		// Top to bottom: a click above the board is on the bottom gem of the column.
+		Board.Settle();
+		Board.Click(0, 8);
+		Player.Command("down 0 " + above);
+		Player.Command("up 0 " + above);
+		Assert.Equal(3, manager.status.movesUsed);
 	}
 
 	[Fact]

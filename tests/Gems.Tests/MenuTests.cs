@@ -30,10 +30,12 @@ public class MenuTests {
 	}
 
 	[Theory]
-	[InlineData(true)]
-	[InlineData(false)]
-	public void SavedPrefsAreReadInTheLayoutOfTheirVersion(bool current) {
-		SaveGame(current ? Application.version : "0.9", current ? "/" : "");
+	[InlineData(true, true)]
+	[InlineData(true, false)]
+	[InlineData(false, false)]
+	public void SavedPrefsAreReadInTheLayoutOfTheirKeys(bool current, bool thisVersion) {
+		// A save in the current layout from another version is one that an update finds.
+		SaveGame(thisVersion ? Application.version : "0.9", current ? "/" : "");
 
 		string screen = Game.Start();
 
