@@ -62,8 +62,7 @@ public enum GameState {
 }
 
 /// <summary>
-/// Values index manager.isUnlocked, so Sharp at 4 and Planetes at 6 must match the unlock checks,
-/// and the names form scene names and button labels.
+/// Values index manager.isUnlocked, and the names form scene names and button labels.
 /// </summary>
 public enum GameTrunk {
 	Classic = 0,

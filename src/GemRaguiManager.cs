@@ -12,15 +12,15 @@ public class GemRaguiManager : GemClassicManager {
 
 	override protected IEnumerator LevelUp() {
 		if (manager != null) {
-			// The first matching unlock wins, so a score past 3000 on one call only unlocks index
-			// 4; index 6 waits for a later level-up.
-			if (status.branch == "Ragui" && status.score > 1000 && !manager.isUnlocked [4]) {
-				manager.isUnlocked [4] = true;
+			// The first matching unlock wins, so a score past 3000 on one call only unlocks Sharp;
+			// Planetes waits for a later level-up.
+			if (status.branch == "Ragui" && status.score > 1000 && !manager.isUnlocked [(int)GameTrunk.Sharp]) {
+				manager.isUnlocked [(int)GameTrunk.Sharp] = true;
 				AnnounceText.text = "UNLOCKED SHARP!";
 				yield return new WaitForSeconds (levelUpDelay);
 
-			} else if (status.branch == "Ragui" && status.score > 3000 && !manager.isUnlocked [6]) {
-				manager.isUnlocked [6] = true;
+			} else if (status.branch == "Ragui" && status.score > 3000 && !manager.isUnlocked [(int)GameTrunk.Planetes]) {
+				manager.isUnlocked [(int)GameTrunk.Planetes] = true;
 				AnnounceText.text = "UNLOCKED PLANETES!";
 				yield return new WaitForSeconds (levelUpDelay);
 
