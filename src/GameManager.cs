@@ -109,9 +109,6 @@ public class GameManager : MonoBehaviour {
     }
 
     public bool isTrunkAvailable(GameTrunk trunk) {
-        string trunkSceneName = trunk.ToString() + "Gems";
-        bool isLoaded = SceneManager.GetSceneByName(trunkSceneName).isLoaded;
-        // Only the unlock flag decides; whether the scene is loaded does not affect the result.
         return isUnlocked[(int)trunk];
     }
 

@@ -52,10 +52,6 @@ namespace UnityEngine.SceneManagement {
 			return new Scene { name = active };
 		}
 
-		public static Scene GetSceneByName(string name) {
-			return new Scene { name = BareName(name) };
-		}
-
 		public static bool SetActiveScene(Scene scene) {
 			active = scene.name;
 			return scene.isLoaded;
