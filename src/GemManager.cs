@@ -1350,7 +1350,7 @@ public abstract class GemManager : MonoBehaviour
         }
         int type = UnityEngine.Random.Range(0, numPrefabs);
         swap = gemPrefabs[type];
-        swap = Instantiate(swap) as GameObject;
+        swap = Instantiate(swap);
         swap.transform.parent = transform;
         swap.tag = "Gem";
         swap.GetComponent<SpriteRenderer>().sortingLayerName = "Gems";

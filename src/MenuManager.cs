@@ -149,7 +149,7 @@ public class MenuManager : MonoBehaviour {
 		// One button per GameTrunk value, laid out top down from 425 above the canvas centre in 94
 		// unit steps, so the tenth value (i = 9) sits at 425 - 846 = -421.
 		foreach (GameTrunk trunk in System.Enum.GetValues(typeof(GameTrunk))) {
-			Button btnLoadGame = Instantiate(gameLoadPrefab) as Button;
+			Button btnLoadGame = Instantiate(gameLoadPrefab);
 			btnLoadGame.GetComponentInChildren<Text> ().text = trunk.ToString ();
 			btnLoadGame.transform.parent = gameLoadPanel.transform;
 			btnLoadGame.transform.localScale = new Vector3 (1, 1, 1);
