@@ -599,18 +599,18 @@ public abstract class GemManager : MonoBehaviour
                 // in the last column or row.
                 colFrom = UnityEngine.Random.Range(0, cols - 1);
                 rowFrom = UnityEngine.Random.Range(0, rows - 1);
-                int zeroOneTwoThree = UnityEngine.Random.Range(0, 4);
+                int swapWhich = UnityEngine.Random.Range(0, 4);
                 colTo = colFrom;
                 rowTo = rowFrom;
-                if (zeroOneTwoThree == 0)
+                if (swapWhich == 0)
                 {
                     colTo = colFrom + 1;
                 }
-                else if (zeroOneTwoThree == 1)
+                else if (swapWhich == 1)
                 {
                     colTo = colFrom - 1;
                 }
-                else if (zeroOneTwoThree == 2)
+                else if (swapWhich == 2)
                 {
                     rowTo = rowFrom + 1;
                 }
