@@ -10,7 +10,7 @@ public struct GameStatus {
     public int level;
     public int movesRemain;  // downward count till 0
     public int movesUsed;    // upward count
-    public GameTrunk trunk;    // Classic/Nature, etc.
+    public GameTrunk trunk;    // Classic/Highland, etc.
     public string branch;   // Ragui, etc.
     public GameStatus(int score, int level, int remain, int taken, GameTrunk trunk, string branch) {
         this.score = score;  this.level = level; movesRemain = remain; movesUsed = taken;
